@@ -1,0 +1,23 @@
+using System;
+
+namespace ObraTor.AutoCode.CodeGeneration.Parser
+{
+	public class TemplateCode : TemplateElement
+	{
+		private string[] _lines;
+
+		public TemplateCode(TemplateElementType elementType, string text) : base(elementType, text)
+		{
+			// CRLF is folded to LF first so the split leaves no trailing '\r'. A lone '\r' is not
+			// treated as a line break.
+			string janText = text.Replace("\r\n", "\n");
+			_lines =
+				janText.Split(new char[]{'\n'});
+		}
+
+		public string[] Lines
+		{
+			get { return _lines; }
+		}
+	}
+}
