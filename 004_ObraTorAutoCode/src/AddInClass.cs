@@ -325,17 +325,17 @@ namespace ObraTor.AutoCode
 			ICommandFile cmdFile = null;
 			switch (args.ChangeType)
 			{
-				case CommandCatalogChangeType.Clear:
+				case CommandCatalogChangeType.FolderAdded:
 					RefreshToolWindow();
 					break;
-				case CommandCatalogChangeType.Add:
+				case CommandCatalogChangeType.FileAdded:
 					cmdFile = _catalog.CommandFiles[args.ItemName.ToLower()];
 					_catalogControl.Add(cmdFile);
 					break;
-				case CommandCatalogChangeType.Remove:
+				case CommandCatalogChangeType.FileRemoved:
 					_catalogControl.Remove(args.ItemName);
 					break;
-				case CommandCatalogChangeType.Reload:
+				case CommandCatalogChangeType.Refreshed:
 					cmdFile = _catalog.CommandFiles[args.ItemName.ToLower()];
 					_catalogControl.Refresh(cmdFile);
 					break;
@@ -506,7 +506,7 @@ namespace ObraTor.AutoCode
 				if (_dte.ActiveDocument.ProjectItem.IsDirty)
 					windowName = windowName + "*";
 
-				int hMDIClient = FindWindowEx(_dte.MainWindow.HWnd, 0, "MDIClient", null);
+				int hMDIClient = FindWindowEx((int)_dte.MainWindow.HWnd, 0, "MDIClient", null);
 				int hEzMdiContainer = FindWindowEx(hMDIClient, 0, "EzMdiContainer", null);
 				int hGenericPane = FindWindowEx(hEzMdiContainer, 0, null, windowName);
 				int hVsSplitterRoot = FindWindowEx(hGenericPane, 0, "GenericPane", null);
@@ -1071,6 +1071,43 @@ namespace ObraTor.AutoCode
 		#endregion
 
 		#region Commands initialization
+
+		private void CreateCommands()
+		{
+			Commands2 commands = (Commands2)_dte.Commands;
+			var cmdBars = (Microsoft.VisualStudio.CommandBars.CommandBars)_dte.CommandBars;
+			AddCommands(cmdBars["Tools"], commands);
+		}
+
+		/// <summary>
+		/// Keeps each event object in its field, so the host's event sources stay alive while the
+		/// add-in is connected.
+		/// </summary>
+		private void SetEvents()
+		{
+			Events events = _dte.Events;
+			_solutionEvents = events.SolutionEvents;
+			_solutionEvents.Opened += SolutionEventsOpened;
+			_solutionEvents.ProjectAdded += SolutionEventsProjectAdded;
+			_solutionEvents.ProjectRemoved += SolutionEventsProjectRemoved;
+
+			_solutionItemsEvents = events.SolutionItemsEvents;
+			_projectItemsEventsCS = (ProjectItemsEvents)events.GetObject("CSharpProjectItemsEvents");
+			_projectItemsEventsVB = (ProjectItemsEvents)events.GetObject("VBProjectItemsEvents");
+			_projectItemsEventsVJ = (ProjectItemsEvents)events.GetObject("VJSharpProjectItemsEvents");
+			foreach (ProjectItemsEvents itemsEvents in new ProjectItemsEvents[] { _solutionItemsEvents, _projectItemsEventsCS, _projectItemsEventsVB, _projectItemsEventsVJ })
+			{
+				if (itemsEvents != null)
+				{
+					itemsEvents.ItemAdded += SolutionItemEventsItemAdded;
+					itemsEvents.ItemRemoved += SolutionItemEventsItemRemoved;
+					itemsEvents.ItemRenamed += SolutionItemEventsItemRenamed;
+				}
+			}
+
+			_documentEvents = events.DocumentEvents;
+			_documentEvents.DocumentSaved += DocumentEventsDocumentSaved;
+		}
 
 		public bool CommandExist(string commandName)
 		{

@@ -1,0 +1,43 @@
+using System.IO;
+using ObraTor.AutoCode.Catalog;
+using ObraTor.AutoCode.Commands;
+using ObraTor.AutoCode.Templates;
+using Xunit;
+
+namespace ObraTor.AutoCode.Tests
+{
+	public class TemplateTests
+	{
+		[Fact]
+		public void TemplateBuildsCommandClassFromItsText()
+		{
+			CommandTemplate template = new CommandTemplate();
+			Assert.True(template.Load(Path.Combine("Data", "Property.autox")), template.ErrorTextEx);
+
+			ICommand command = Assert.Single(template.GetCommands());
+			Assert.False(command.HasErrors, command.ErrorTextEx);
+			Assert.Equal("Property", command.Name);
+			Assert.Equal(50, command.Priority);
+
+			string source = command.SourceCode;
+			Assert.Contains("class PropertyCommand : CommandBase", source);
+			Assert.Contains("string field = \"_\" + args[1];", source);
+			Assert.Contains("output.Write(\"private \");", source);
+			Assert.Contains("output.Write( args[0] );", source);
+			Assert.Contains("output.Write(ToPascalCase(args[1]));", source);
+			Assert.Contains("InsertBlockNoFormat(codePoint, text)", source);
+		}
+
+		[Fact]
+		public void TemplateWithoutShortcutReportsIt()
+		{
+			string file = Path.GetTempFileName() + ".autox";
+			File.WriteAllText(file, File.ReadAllText(Path.Combine("Data", "Property.autox")).Replace(" shortcut=\"prop\"", ""));
+
+			CommandTemplate template = new CommandTemplate();
+			Assert.False(template.Load(file));
+			Assert.True(template.HasErrors);
+			Assert.Contains("Missing 'shortcut' attribute in CommandLine element in 'Property' template.", template.ErrorText);
+		}
+	}
+}
