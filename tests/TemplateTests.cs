@@ -12,7 +12,7 @@ namespace ObraTor.AutoCode.Tests
 		public void TemplateBuildsCommandClassFromItsText()
 		{
 			CommandTemplate template = new CommandTemplate();
-			Assert.True(template.Load(Path.Combine("Data", "Property.autox")), template.ErrorTextEx);
+			Assert.True(template.Load(Path.Combine("Commands", "Property.autox")), template.ErrorTextEx);
 
 			ICommand command = Assert.Single(template.GetCommands());
 			Assert.False(command.HasErrors, command.ErrorTextEx);
@@ -32,7 +32,7 @@ namespace ObraTor.AutoCode.Tests
 		public void TemplateWithoutShortcutReportsIt()
 		{
 			string file = Path.GetTempFileName() + ".autox";
-			File.WriteAllText(file, File.ReadAllText(Path.Combine("Data", "Property.autox")).Replace(" shortcut=\"prop\"", ""));
+			File.WriteAllText(file, File.ReadAllText(Path.Combine("Commands", "Property.autox")).Replace(" shortcut=\"prop\"", ""));
 
 			CommandTemplate template = new CommandTemplate();
 			Assert.False(template.Load(file));

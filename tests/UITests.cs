@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using ObraTor.AutoCode.Catalog;
 using ObraTor.AutoCode.UI;
@@ -11,11 +10,6 @@ namespace ObraTor.AutoCode.Tests
 {
 	public class UITests
 	{
-		private static void Press(Form form, Keys key)
-		{
-			typeof(Form).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { key });
-		}
-
 		[Fact]
 		public void CommandInputRaisesOnEnterOnly()
 		{
@@ -25,11 +19,11 @@ namespace ObraTor.AutoCode.Tests
 			TextBox box = form.Controls.OfType<TextBox>().Single();
 
 			box.Text = "string name prop";
-			Press(form, Keys.Escape);
+			HostTests.Press(form, Keys.Escape);
 			box.Text = "   ";
-			Press(form, Keys.Enter);
+			HostTests.Press(form, Keys.Enter);
 			box.Text = "int count prop";
-			Press(form, Keys.Enter);
+			HostTests.Press(form, Keys.Enter);
 
 			Assert.Equal(new[] { "int count prop" }, received);
 		}
@@ -38,7 +32,7 @@ namespace ObraTor.AutoCode.Tests
 		public void CatalogControlAddsRefreshesAndRemovesFileCommands()
 		{
 			CommandTemplate file = new CommandTemplate();
-			Assert.True(file.Load(Path.GetFullPath(Path.Combine("Data", "Property.autox"))));
+			Assert.True(file.Load(Path.GetFullPath(Path.Combine("Commands", "Property.autox"))));
 			CatalogControl control = new CatalogControl();
 			TreeView tree = control.Controls.OfType<TreeView>().Single();
 

@@ -744,15 +744,18 @@ namespace ObraTor.AutoCode.Templates
 			System.CodeDom.Compiler.CompilerParameters cps = new System.CodeDom.Compiler.CompilerParameters();
 			
 			// Add standard Namespaces.
-			cps.ReferencedAssemblies.Add("system.dll");
-			cps.ReferencedAssemblies.Add("system.Xml.dll");
-			cps.ReferencedAssemblies.Add("system.Data.dll");
-			cps.ReferencedAssemblies.Add("system.Drawing.dll");
-			cps.ReferencedAssemblies.Add("system.Windows.Forms.dll");
+			cps.ReferencedAssemblies.Add("System.dll");
+			cps.ReferencedAssemblies.Add("System.Xml.dll");
+			cps.ReferencedAssemblies.Add("System.Data.dll");
+			cps.ReferencedAssemblies.Add("System.Drawing.dll");
+			cps.ReferencedAssemblies.Add("System.Windows.Forms.dll");
 		
-			// Load the DTE80 assembly so you can use it into your templates.
+			// Load the DTE80 assembly so you can use it into your templates; the assembly that
+			// holds the EnvDTE types at run time is referenced too, since EnvDTE.dll may forward
+			// its types to it.
 			cps.ReferencedAssemblies.Add(Paths.EnvDTEAssembly);
 			cps.ReferencedAssemblies.Add(Paths.EnvDTE80Assembly);
+			cps.ReferencedAssemblies.Add(typeof(EnvDTE.DTE).Assembly.Location);
 			cps.ReferencedAssemblies.Add(Paths.AutoCodeCommandsAssembly);
 
 			// Output options.

@@ -1,0 +1,222 @@
+// Stand-in for the IDE (DevEnv): not the real host. It loads the add-in whose ProgId is
+// "AutoCode2008" from the assemblies beside it, connects it, then reads host actions from standard
+// input, one a line.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using EnvDTE;
+using Extensibility;
+using Microsoft.Win32;
+
+namespace DevEnv
+{
+	public class Program
+	{
+		public const string ProgId = "AutoCode2008";
+		public const string CSharpProjectKind = "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
+
+		private readonly Form _mainForm;
+		private readonly DevAddIn _addInInstance;
+		private IDTExtensibility2 _addIn;
+		private static Type _addInType;
+
+		[STAThread]
+		public static void Main(string[] args)
+		{
+			Program host = new Program();
+			host.Connect();
+			string line;
+			while ((line = Console.In.ReadLine()) != null)
+			{
+				if (line.Trim() == string.Empty || line.TrimStart().StartsWith("#")) continue;
+				try
+				{
+					host.Run(line);
+				}
+				catch (Exception exception)
+				{
+					Console.WriteLine("DevEnv: '{0}' failed: {1}", line, exception.Message);
+				}
+			}
+			host.Disconnect();
+		}
+
+		public Program()
+		{
+			_mainForm = new Form();
+			_mainForm.Text = "DevEnv";
+			_mainForm.Show();
+			Dte = new DevDte(_mainForm);
+			_addInInstance = Dte.AddIns.Add(ProgId);
+			RegisterProductDir();
+		}
+
+		public DevDte Dte { get; private set; }
+		public object AddIn { get { return _addIn; } }
+
+		/// <summary>
+		/// The add-in compiles templates against the IDE's public assemblies, which it finds through
+		/// this key: it points at the stand-in's folder.
+		/// </summary>
+		private static void RegisterProductDir()
+		{
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\VisualStudio\9.0\Setup\VS"))
+			{
+				key.SetValue("ProductDir", Folder);
+			}
+		}
+
+		/// <summary>The stand-in's folder, which holds the add-in.</summary>
+		public static string Folder
+		{
+			get { return Path.GetDirectoryName(typeof(Program).Assembly.Location) + Path.DirectorySeparatorChar; }
+		}
+
+		/// <summary>Creates the add-in class by its ProgId and connects it after start-up.</summary>
+		public void Connect()
+		{
+			if (_addInType == null)
+			{
+				_addInType = Directory.GetFiles(Folder, "*.dll")
+					.SelectMany(file => ExportedTypes(file))
+					.First(t => t.GetCustomAttributes(typeof(ProgIdAttribute), false).Cast<ProgIdAttribute>().Any(a => a.Value == ProgId));
+			}
+			_addIn = (IDTExtensibility2)Activator.CreateInstance(_addInType);
+			Array custom = new object[0];
+			_addIn.OnConnection(Dte.Proxy, ext_ConnectMode.ext_cm_AfterStartup, _addInInstance.Proxy, ref custom);
+			Application.DoEvents();
+		}
+
+		private static Type[] ExportedTypes(string file)
+		{
+			try
+			{
+				return Assembly.LoadFrom(file).GetExportedTypes();
+			}
+			catch
+			{
+				return new Type[0];
+			}
+		}
+
+		public void Disconnect()
+		{
+			Array custom = new object[0];
+			_addIn.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
+		}
+
+		/// <summary>Runs one host action.</summary>
+		public void Run(string line)
+		{
+			string[] words = line.Trim().Split(new[] { ' ' }, 2);
+			string rest = words.Length > 1 ? words[1] : null;
+			DevDocument document = Dte.ActiveDocument;
+			switch (words[0])
+			{
+				case "open":
+					string[] parts = rest.Split(' ');
+					int lineNumber;
+					bool hasLine = parts.Length > 1 && int.TryParse(parts[parts.Length - 1], out lineNumber);
+					string file = hasLine ? rest.Substring(0, rest.LastIndexOf(' ')) : rest;
+					document = Dte.Open(file);
+					int caret = document.EndOfLine(hasLine ? int.Parse(parts[parts.Length - 1]) : 0);
+					document.Selection.MoveToPoint(new DevPoint(document, caret), false);
+					break;
+				case "type":
+					document.Selection.Text = rest ?? string.Empty;
+					break;
+				case "select":
+					int index = document.Text.IndexOf(rest, StringComparison.Ordinal);
+					if (index < 0) throw new ArgumentException(string.Format("'{0}' is not in the document.", rest));
+					document.Selection.MoveToPoint(new DevPoint(document, index), false);
+					document.Selection.MoveToPoint(new DevPoint(document, index + rest.Length), true);
+					break;
+				case "exec":
+					Exec(ProgId + ".Execute", rest);
+					break;
+				case "catalog":
+					Exec(ProgId + ".Catalog", rest);
+					break;
+				case "save":
+					document.Save();
+					Dte.Events.DocumentEvents.RaiseDocumentSaved(document);
+					break;
+				case "solution":
+					OpenSolution(rest);
+					break;
+				case "additem":
+					DevProjectItem added = new DevProjectItem(Dte, Path.GetFullPath(rest), null);
+					Project.ItemList.Add(added);
+					Dte.Events.CSharpProjectItemsEvents.RaiseItemAdded(added);
+					break;
+				case "removeitem":
+					DevProjectItem removed = Item(rest);
+					Project.ItemList.Remove(removed);
+					Dte.Events.CSharpProjectItemsEvents.RaiseItemRemoved(removed);
+					break;
+				case "renameitem":
+					string[] names = rest.Split(' ');
+					DevProjectItem renamed = Item(names[0]);
+					string newPath = Path.GetFullPath(names[1]);
+					if (File.Exists(renamed.FullPath) && !File.Exists(newPath)) File.Move(renamed.FullPath, newPath);
+					renamed.FullPath = newPath;
+					Dte.Events.CSharpProjectItemsEvents.RaiseItemRenamed(renamed, Path.GetFileName(names[0]));
+					break;
+				case "show":
+					Console.WriteLine("---- {0} ----", document.Name);
+					Console.WriteLine(document.Text);
+					Console.WriteLine("---- selected: '{0}' ----", document.Selection.Text);
+					break;
+				case "wait":
+					DateTime until = DateTime.Now.AddSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
+					while (DateTime.Now < until)
+					{
+						Application.DoEvents();
+						System.Threading.Thread.Sleep(20);
+					}
+					break;
+				default:
+					throw new ArgumentException(string.Format("Unknown action '{0}'.", words[0]));
+			}
+			Application.DoEvents();
+		}
+
+		/// <summary>Runs a named command of the add-in, as its key or menu item does.</summary>
+		public bool Exec(string commandName, string commandArgs)
+		{
+			object args = commandArgs;
+			object varOut = null;
+			bool handled = false;
+			((IDTCommandTarget)_addIn).Exec(commandName, vsCommandExecOption.vsCommandExecOptionDoDefault, ref args, ref varOut, ref handled);
+			return handled;
+		}
+
+		private DevProject Project
+		{
+			get { return Dte.Solution.ProjectList.First(); }
+		}
+
+		private DevProjectItem Item(string path)
+		{
+			return Project.ItemList.First(item => item.FullPath == Path.GetFullPath(path));
+		}
+
+		/// <summary>Opens a solution of one C# project that holds the files of the folder.</summary>
+		private void OpenSolution(string folder)
+		{
+			folder = Path.GetFullPath(folder);
+			DevProject project = new DevProject(Path.GetFileName(folder), CSharpProjectKind);
+			foreach (string file in Directory.GetFiles(folder).OrderBy(f => f))
+			{
+				project.ItemList.Add(new DevProjectItem(Dte, file, null));
+			}
+			Dte.Solution = new DevSolution();
+			Dte.Solution.FileName = Path.Combine(folder, project.Name + ".sln");
+			Dte.Solution.ProjectList.Add(project);
+			Dte.Events.SolutionEvents.RaiseOpened();
+		}
+	}
+}
