@@ -156,6 +156,9 @@ namespace ObraTor.AutoCode.Catalog
 					switch (Path.GetExtension(fileName))
 					{
 						case ".autox":
+						case ".autocs":
+						case ".autovb":
+						case ".autovj":
 							isValidName = true;
 							break;
 
@@ -206,8 +209,8 @@ namespace ObraTor.AutoCode.Catalog
 				string shortname = fileName.ToLower();
 
 				string ext = Path.GetExtension(shortname);
-				// Source and assembly extensions are accepted but build no file, so Add returns
-				// null for them; any other extension throws.
+				// Templates, source files and assemblies each build their kind of file; any other
+				// extension throws.
 				switch (ext)
 				{
 					case ".autocs":
@@ -216,26 +219,29 @@ namespace ObraTor.AutoCode.Catalog
 					case ".vb":
 					case ".autovj":
 					case ".jsl":
+						file = new Catalog.CommandSourceCode();
 						break;
 
 					case ".autox":
 						file = new Catalog.CommandTemplate();
-						if ( ((Catalog.CommandTemplate)file).Load(fileName))
-							cmds = file.GetCommands();
-
-						// The catalog keeps only the most recent file's errors, so each .autox
-						// load overwrites the previous ones.
-						_errorText = file.ErrorText;
-						_errorTextEx = file.ErrorTextEx;
-						fireEvent = true;
 						break;
 					
 					case ".dll":
+						file = new Catalog.CommandAssembly();
 						break;
 
 					default:
 						throw new NotSupportedException(string.Format("Extension '{0}' is not supported.", ext));
 				}
+
+				if (file.Load(fileName))
+					cmds = file.GetCommands();
+
+				// The catalog keeps only the most recent file's errors, so each load overwrites
+				// the previous ones.
+				_errorText = file.ErrorText;
+				_errorTextEx = file.ErrorTextEx;
+				fireEvent = true;
 
 				// Avoid redundant raising events.
 				bool cached = SuspendEventRaising();
