@@ -1,3 +1,4 @@
+using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -33,6 +34,19 @@ namespace ObraTor.AutoCode.Tests
 			File.WriteAllText(file, text);
 			_host.Run(string.Format("open {0} {1}", file, line));
 			return _host.Dte.ActiveDocument;
+		}
+
+		private static string NewFolder()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(folder);
+			return folder;
+		}
+
+		private CommandInfo[] CatalogWindowCommands()
+		{
+			TreeView tree = ((Control)_host.Dte.Windows.ToolWindow.Object).Controls.OfType<TreeView>().Single();
+			return tree.Nodes.Cast<TreeNode>().SelectMany(l => l.Nodes.Cast<TreeNode>()).SelectMany(c => c.Nodes.Cast<TreeNode>()).Select(n => (CommandInfo)n.Tag).ToArray();
 		}
 
 		internal static void Press(Form form, Keys key)
@@ -94,10 +108,106 @@ namespace ObraTor.AutoCode.Tests
 			DevWindow window = _host.Dte.Windows.ToolWindow;
 			Assert.True(window.Visible);
 			Assert.True(window.Width >= 270 && window.Height >= 375);
-			TreeView tree = ((Control)window.Object).Controls.OfType<TreeView>().Single();
-			string[] commands = tree.Nodes.Cast<TreeNode>().SelectMany(l => l.Nodes.Cast<TreeNode>()).SelectMany(c => c.Nodes.Cast<TreeNode>()).Select(n => n.Text).ToArray();
-			Assert.Contains("prop - Property", commands);
-			Assert.Contains("field - Field", commands);
+			string[] commands = CatalogWindowCommands().Select(c => c.Name).ToArray();
+			Assert.Contains("Property", commands);
+			Assert.Contains("Field", commands);
+		}
+	
+		[Fact]
+		public void CatalogCommandLoadsAssemblyAsWholeCatalog()
+		{
+			string dll = Path.Combine(NewFolder(), "Hello.dll");
+			CompilerParameters parameters = new CompilerParameters(new[] { "ObraTor.AutoCode.Commands.dll", "Microsoft.VisualStudio.Interop.dll", "envdte.dll" }, dll);
+			CompilerResults results = CodeDomProvider.CreateProvider("csharp").CompileAssemblyFromFile(parameters, Path.Combine("Data", "Hello.autocs"));
+			Assert.False(results.Errors.HasErrors);
+
+			_host.Run("catalog " + dll);
+			Assert.Contains("    Loaded Hello", Output);
+			Assert.Equal(new[] { dll }, CatalogWindowCommands().Select(c => c.FileName));
+
+			DevDocument document = Open("class A\n{\n\tworld hello\n}\n", 3);
+			_host.Run("exec");
+			Assert.Equal("class A\n{\n// Hello, \tworld!\n}\n", document.Text);
+		}
+
+		[Fact]
+		public void SourceCommandCompilesAndReportsErrorLineOnSave()
+		{
+			string folder = NewFolder();
+			string source = Path.Combine(folder, "Hello.autocs");
+			File.Copy(Path.Combine("Data", "Hello.autocs"), source);
+			_host.Run("solution " + folder);
+			DevDocument document = Open("class A\n{\n\tworld hello\n}\n", 3);
+			_host.Run("exec");
+			Assert.Equal("class A\n{\n// Hello, \tworld!\n}\n", document.Text);
+
+			_host.Run("open " + source);
+			_host.Run("select protected override");
+			_host.Run("type protected overide");
+			_host.Run("save");
+			Assert.Contains("======== Error updating command file '" + source + "' ========", Output);
+			Assert.Contains("Hello.autocs - Line 8: error CS", Output);
+		}
+
+		[Fact]
+		public void SolutionCommandFilesFollowProjectItems()
+		{
+			string folder = NewFolder();
+			File.Copy(Path.Combine("Commands", "Field.autox"), Path.Combine(folder, "Field.autox"));
+			File.Copy(Path.Combine("Data", "Hello.autocs"), Path.Combine(folder, "Hello.autocs"));
+			File.WriteAllText(Path.Combine(folder, "Notes.txt"), "not a command");
+			_host.Run("solution " + folder);
+			Assert.Contains("  Loaded command 'Field' - Field.autox", Output);
+			Assert.Contains("  Loaded command 'Hello' - Hello.autocs", Output);
+
+			_host.Run("removeitem " + Path.Combine(folder, "Hello.autocs"));
+			Assert.Contains("  Removed command 'Hello'", Output);
+			Assert.DoesNotContain("Hello", CatalogWindowCommands().Select(c => c.Name));
+
+			_host.Run("renameitem " + Path.Combine(folder, "Field.autox") + " " + Path.Combine(folder, "Member.autox"));
+			Assert.Contains("  File 'Field.autox' removed from catalog", Output);
+			Assert.Contains("  Loaded command 'Field' - Member.autox", Output);
+			Assert.Equal(new[] { Path.Combine(folder, "Member.autox") }, CatalogWindowCommands().Select(c => c.FileName).Where(f => f.StartsWith(folder)));
+		}
+
+		[Fact]
+		public void SavedTemplateReportsUpdateOrErrorsWithSource()
+		{
+			string folder = NewFolder();
+			string template = Path.Combine(folder, "Field.autox");
+			File.WriteAllText(template, File.ReadAllText(Path.Combine("Commands", "Field.autox")).Replace("<CommandLine shortcut=\"field\" />", "<CommandLine shortcut=\"field\" /><Execution debug=\"true\" />"));
+			_host.Run("solution " + folder);
+			_host.Run("open " + template);
+
+			_host.Run("save");
+			Assert.Contains("======== Command 'Field' updated Ok ========", Output);
+			Assert.Contains("---- Beginning of 'Field' source code ----", Output);
+
+			_host.Run("select <%= args[1] %>");
+			_host.Run("type <%= args[1] + %>");
+			_host.Run("save");
+			Assert.Contains("======== Error updating command 'Field' ========", Output);
+			Assert.Contains("output.Write( args[1] + );", Output);
+			Assert.Contains("error CS1525", Output);
+		}
+	
+		[Fact]
+		public void CatalogWindowOpensCommandFileAndRefreshes()
+		{
+			_host.Run("catalog");
+			CatalogControl control = (CatalogControl)_host.Dte.Windows.ToolWindow.Object;
+			TreeView tree = control.Controls.OfType<TreeView>().Single();
+			TreeNode property = tree.Nodes.Cast<TreeNode>().SelectMany(l => l.Nodes.Cast<TreeNode>()).SelectMany(c => c.Nodes.Cast<TreeNode>()).Single(n => n.Text == "prop - Property");
+			typeof(TreeView).GetMethod("OnNodeMouseDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(property, MouseButtons.Left, 2, 0, 0) });
+
+			Assert.Equal(((CommandInfo)property.Tag).FileName, _host.Dte.ActiveDocument.FullName);
+			Assert.Equal("\"Property\"", _host.Dte.ActiveDocument.Selection.Text);
+
+			int loaded = Output.Split(new[] { "Loaded command 'Property'" }, System.StringSplitOptions.None).Length;
+			control.Controls.OfType<Button>().Single().PerformClick();
+			Assert.Equal(loaded + 1, Output.Split(new[] { "Loaded command 'Property'" }, System.StringSplitOptions.None).Length);
+			Assert.Contains("Property", CatalogWindowCommands().Select(c => c.Name));
 		}
 	}
 }
