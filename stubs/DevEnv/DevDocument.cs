@@ -35,7 +35,6 @@ namespace DevEnv
 		public DevSelection Selection { get; private set; }
 		public DevProjectItem ProjectItem { get; private set; }
 		public bool Saved { get; private set; } = true;
-		public DTE DTE { get { return _dte.As<DTE>(); } }
 
 		public string Text
 		{
@@ -132,8 +131,6 @@ namespace DevEnv
 
 		public DevPoint StartPoint { get { return new DevPoint(_document, 0); } }
 		public DevPoint EndPoint { get { return new DevPoint(_document, _document.Text.Length); } }
-		public DevSelection Selection { get { return _document.Selection; } }
-		public DevDocument Parent { get { return _document; } }
 	}
 
 	/// <summary>
@@ -153,16 +150,6 @@ namespace DevEnv
 		public DevDocument Document { get; private set; }
 		public int Offset { get; set; }
 
-		public DevTextDocument Parent { get { return new DevTextDocument(Document); } }
-		public int AbsoluteCharOffset { get { return Offset + 1; } }
-		public int Line { get { return Document.Text.Take(Offset).Count(c => c == '\n') + 1; } }
-		public int LineCharOffset { get { return Offset - Document.LineStart(Offset) + 1; } }
-		public int DisplayColumn { get { return LineCharOffset; } }
-		public int LineLength { get { return Document.LineEnd(Offset) - Document.LineStart(Offset); } }
-		public bool AtStartOfLine { get { return Offset == Document.LineStart(Offset); } }
-		public bool AtEndOfLine { get { return Offset == Document.LineEnd(Offset); } }
-		public bool AtStartOfDocument { get { return Offset == 0; } }
-		public bool AtEndOfDocument { get { return Offset == Document.Text.Length; } }
 
 		public DevPoint CreateEditPoint()
 		{
@@ -184,11 +171,6 @@ namespace DevEnv
 			Offset = Document.LineEnd(Offset);
 		}
 
-		public void MoveToPoint(DevPoint point)
-		{
-			Offset = point.Offset;
-		}
-
 		/// <summary>Moves count lines down, keeping the column where the line is long enough.</summary>
 		public void LineDown(int count)
 		{
@@ -206,13 +188,6 @@ namespace DevEnv
 			int start, end;
 			Range(pointOrCount, out start, out end);
 			return Document.Text.Substring(start, end - start);
-		}
-
-		public void Delete(object pointOrCount)
-		{
-			int start, end;
-			Range(pointOrCount, out start, out end);
-			Document.Delete(start, end);
 		}
 
 		public void ReplaceText(object pointOrCount, string text, int flags)
@@ -273,12 +248,8 @@ namespace DevEnv
 		}
 
 		public DevPoint ActivePoint { get { return _active.CreateEditPoint(); } }
-		public DevPoint AnchorPoint { get { return _anchor.CreateEditPoint(); } }
-		public DevPoint TopPoint { get { return _active.Offset <= _anchor.Offset ? ActivePoint : AnchorPoint; } }
-		public DevPoint BottomPoint { get { return _active.Offset > _anchor.Offset ? ActivePoint : AnchorPoint; } }
-		public bool IsEmpty { get { return _active.Offset == _anchor.Offset; } }
-		public int CurrentLine { get { return _active.Line; } }
-		public int CurrentColumn { get { return _active.LineCharOffset; } }
+		public DevPoint TopPoint { get { return (_active.Offset <= _anchor.Offset ? _active : _anchor).CreateEditPoint(); } }
+		public DevPoint BottomPoint { get { return (_active.Offset > _anchor.Offset ? _active : _anchor).CreateEditPoint(); } }
 
 		public string Text
 		{
@@ -297,27 +268,10 @@ namespace DevEnv
 			if (!extend) _anchor.Offset = point.Offset;
 		}
 
-		public void MoveToOffset(int offset, int anchorOffset)
-		{
-			_active.Offset = offset;
-			_anchor.Offset = anchorOffset;
-		}
-
 		public void CharLeft(bool extend, int count)
 		{
 			_active.Offset = Math.Max(0, _active.Offset - count);
 			if (!extend) _anchor.Offset = _active.Offset;
-		}
-
-		public void CharRight(bool extend, int count)
-		{
-			_active.Offset = Math.Min(_active.Document.Text.Length, _active.Offset + count);
-			if (!extend) _anchor.Offset = _active.Offset;
-		}
-
-		public void Insert(string text, int options)
-		{
-			Text = text;
 		}
 	}
 }

@@ -229,7 +229,6 @@ namespace DevEnv
 
 		public string Caption { get; private set; }
 		public object Object { get; set; }
-		public Form Form { get { return _form; } }
 		public IntPtr HWnd { get { return _form != null ? _form.Handle : IntPtr.Zero; } }
 		public object TabPicture { get; private set; }
 
