@@ -62,7 +62,7 @@ namespace ObraTor.AutoCode.UI
 			_commandText.Text = string.Empty;
 			if (!Visible)
 			{
-				Show(Control.FromHandle(owner.Handle) != null ? owner : null);
+				Show(owner);
 			}
 			Activate();
 			_commandText.Focus();
