@@ -25,7 +25,7 @@ namespace DevEnv
 			_mainForm = mainForm;
 			Commands = new DevCommands();
 			CommandBars = new DevCommandBars();
-			Windows = new DevWindows(this);
+			Windows = new DevWindows();
 			AddIns = new DevAddIns();
 			UndoContext = new DevUndoContext();
 			Find = new DevFind(this);
@@ -181,12 +181,9 @@ namespace DevEnv
 
 	public class DevWindows : HostCollection
 	{
-		private readonly DevDte _dte;
-
-		public DevWindows(DevDte dte)
+		public DevWindows()
 			: base(new List<DevWindow>(), typeof(Windows2))
 		{
-			_dte = dte;
 			Output = new DevOutputWindow();
 		}
 

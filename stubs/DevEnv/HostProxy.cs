@@ -104,7 +104,6 @@ namespace DevEnv
 				MethodInfo method = FindMethod(call.MethodName, args);
 				if (method == null)
 				{
-					if (call.MethodName == "GetType") return new ReturnMessage(_target.GetType(), null, 0, call.LogicalCallContext, call);
 					throw new NotImplementedException(string.Format("The IDE stand-in does not implement {0}.{1}.", call.MethodBase.DeclaringType.Name, call.MethodName));
 				}
 				object result = method.Invoke(_target, args);
