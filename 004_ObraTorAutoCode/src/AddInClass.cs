@@ -1097,12 +1097,9 @@ namespace ObraTor.AutoCode
 			_projectItemsEventsVJ = (ProjectItemsEvents)events.GetObject("VJSharpProjectItemsEvents");
 			foreach (ProjectItemsEvents itemsEvents in new ProjectItemsEvents[] { _solutionItemsEvents, _projectItemsEventsCS, _projectItemsEventsVB, _projectItemsEventsVJ })
 			{
-				if (itemsEvents != null)
-				{
-					itemsEvents.ItemAdded += SolutionItemEventsItemAdded;
-					itemsEvents.ItemRemoved += SolutionItemEventsItemRemoved;
-					itemsEvents.ItemRenamed += SolutionItemEventsItemRenamed;
-				}
+				itemsEvents.ItemAdded += SolutionItemEventsItemAdded;
+				itemsEvents.ItemRemoved += SolutionItemEventsItemRemoved;
+				itemsEvents.ItemRenamed += SolutionItemEventsItemRenamed;
 			}
 
 			_documentEvents = events.DocumentEvents;
