@@ -19,7 +19,7 @@ namespace ObraTor.AutoCode.Tests
 		/// <summary>Calls the steps as the framework's Installer does.</summary>
 		private class Setup : ExtraActions
 		{
-			public void AfterInstall(IDictionary state)
+			public void RunAfterInstall(IDictionary state)
 			{
 				OnAfterInstall(state);
 			}
@@ -54,7 +54,7 @@ namespace ObraTor.AutoCode.Tests
 				Assert.Equal(targetDir, Registry.LocalMachine.OpenSubKey(AddInKey).GetValue("SatelliteDLLPath"));
 
 				// The last step opens the post-setup page, which this machine cannot do.
-				Assert.ThrowsAny<Win32Exception>(() => setup.AfterInstall(state));
+				Assert.ThrowsAny<Win32Exception>(() => setup.RunAfterInstall(state));
 				string personal = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 				Assert.True(Directory.Exists(Path.Combine(personal, "AutoCode 2008", "Commands")));
 				Assert.True(File.Exists(Path.Combine(publicAssemblies, "ObraTor.AutoCode.Commands.dll")));
