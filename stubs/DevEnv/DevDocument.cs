@@ -26,7 +26,7 @@ namespace DevEnv
 			FullName = System.IO.Path.GetFullPath(fullName);
 			_text = File.Exists(FullName) ? File.ReadAllText(FullName).Replace("\r\n", "\n") : string.Empty;
 			Selection = new DevSelection(this);
-			ProjectItem = new DevProjectItem(dte, FullName, this);
+			ProjectItem = new DevProjectItem(FullName, this);
 		}
 
 		public string FullName { get; private set; }

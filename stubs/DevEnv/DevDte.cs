@@ -572,13 +572,11 @@ namespace DevEnv
 	/// </summary>
 	public class DevProjectItem : HostObject
 	{
-		private readonly DevDte _dte;
 		private readonly DevDocument _document;
 
-		public DevProjectItem(DevDte dte, string fullPath, DevDocument document)
+		public DevProjectItem(string fullPath, DevDocument document)
 			: base(typeof(ProjectItem))
 		{
-			_dte = dte;
 			_document = document;
 			FullPath = fullPath;
 			Properties = new DevProperties(this);
@@ -594,11 +592,7 @@ namespace DevEnv
 
 		public DevCodeModel FileCodeModel
 		{
-			get
-			{
-				DevDocument document = _document ?? _dte.Open(FullPath);
-				return string.Compare(Path.GetExtension(FullPath), ".cs", true) == 0 ? new DevCodeModel(document) : null;
-			}
+			get { return _document != null && string.Compare(Path.GetExtension(FullPath), ".cs", true) == 0 ? new DevCodeModel(_document) : null; }
 		}
 	}
 

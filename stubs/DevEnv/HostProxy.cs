@@ -153,11 +153,6 @@ namespace DevEnv
 			_items = items;
 		}
 
-		public int Count
-		{
-			get { return _items.Count; }
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			return _items.Cast<object>().Select(HostObject.Wrap).ToList().GetEnumerator();

@@ -117,13 +117,10 @@ namespace DevEnv
 			switch (words[0])
 			{
 				case "open":
-					string[] parts = rest.Split(' ');
-					int lineNumber;
-					bool hasLine = parts.Length > 1 && int.TryParse(parts[parts.Length - 1], out lineNumber);
-					string file = hasLine ? rest.Substring(0, rest.LastIndexOf(' ')) : rest;
-					document = Dte.Open(file);
-					int caret = document.EndOfLine(hasLine ? int.Parse(parts[parts.Length - 1]) : 0);
-					document.Selection.MoveToPoint(new DevPoint(document, caret), false);
+					int lineNumber = 0;
+					bool hasLine = rest.Contains(' ') && int.TryParse(rest.Substring(rest.LastIndexOf(' ') + 1), out lineNumber);
+					document = Dte.Open(hasLine ? rest.Substring(0, rest.LastIndexOf(' ')) : rest);
+					document.Selection.MoveToPoint(new DevPoint(document, document.EndOfLine(lineNumber)), false);
 					break;
 				case "type":
 					document.Selection.Text = rest ?? string.Empty;
@@ -148,7 +145,7 @@ namespace DevEnv
 					OpenSolution(rest);
 					break;
 				case "additem":
-					DevProjectItem added = new DevProjectItem(Dte, Path.GetFullPath(rest), null);
+					DevProjectItem added = new DevProjectItem(Path.GetFullPath(rest), null);
 					Project.ItemList.Add(added);
 					Dte.Events.CSharpProjectItemsEvents.RaiseItemAdded(added);
 					break;
@@ -211,7 +208,7 @@ namespace DevEnv
 			DevProject project = new DevProject(Path.GetFileName(folder), CSharpProjectKind);
 			foreach (string file in Directory.GetFiles(folder).OrderBy(f => f))
 			{
-				project.ItemList.Add(new DevProjectItem(Dte, file, null));
+				project.ItemList.Add(new DevProjectItem(file, null));
 			}
 			Dte.Solution = new DevSolution();
 			Dte.Solution.FileName = Path.Combine(folder, project.Name + ".sln");
