@@ -94,7 +94,7 @@ namespace DevEnv
 			get
 			{
 				IEnumerable<SyntaxNode> children = _node.ChildNodes().SelectMany(n => n is AttributeListSyntax ? n.ChildNodes() : new[] { n });
-				return new DevCodeElements(children.Where(n => KindOf(n) != vsCMElement.vsCMElementOther).Select(n => new DevCodeElement(_document, n)).ToList());
+				return new DevCodeElements(children.Where(n => KindOf(n) != vsCMElement.vsCMElementOther).Select(n => new DevCodeElement(_document, n)));
 			}
 		}
 
@@ -177,11 +177,12 @@ namespace DevEnv
 		}
 	}
 
-	public class DevCodeElements : HostCollection
+	public class DevCodeElements : HostCollection<DevCodeElement>
 	{
-		public DevCodeElements(List<DevCodeElement> elements)
-			: base(elements, typeof(CodeElements))
+		public DevCodeElements(IEnumerable<DevCodeElement> elements)
+			: base(typeof(CodeElements))
 		{
+			Items.AddRange(elements);
 		}
 	}
 }

@@ -80,25 +80,17 @@ namespace DevEnv
 
 	#region Commands
 
-	public class DevCommands : HostCollection
+	public class DevCommands : HostCollection<DevCommand>
 	{
-		private readonly List<DevCommand> _commands;
-
 		public DevCommands()
-			: this(new List<DevCommand>())
+			: base(typeof(Commands2))
 		{
-		}
-
-		private DevCommands(List<DevCommand> commands)
-			: base(commands, typeof(Commands2))
-		{
-			_commands = commands;
 		}
 
 		/// <summary>Throws for a name that is not registered, as the IDE does.</summary>
 		public DevCommand Item(object index, int id)
 		{
-			DevCommand command = _commands.FirstOrDefault(c => c.Name == (string)index);
+			DevCommand command = Items.FirstOrDefault(c => c.Name == (string)index);
 			if (command == null) throw new ArgumentException(string.Format("Command '{0}' not found.", index));
 			return command;
 		}
@@ -106,7 +98,7 @@ namespace DevEnv
 		public DevCommand AddNamedCommand2(DevAddIn addIn, string name, string buttonText, string tooltip, bool msoButton, object bitmap, ref object[] contextUIGUIDs, int status, int style, vsCommandControlType controlType)
 		{
 			DevCommand command = new DevCommand(addIn.ProgID + "." + name);
-			_commands.Add(command);
+			Items.Add(command);
 			return command;
 		}
 	}
@@ -179,10 +171,10 @@ namespace DevEnv
 
 	#region Windows and output
 
-	public class DevWindows : HostCollection
+	public class DevWindows : HostCollection<DevWindow>
 	{
 		public DevWindows()
-			: base(new List<DevWindow>(), typeof(Windows2))
+			: base(typeof(Windows2))
 		{
 			Output = new DevOutputWindow();
 		}
@@ -269,30 +261,22 @@ namespace DevEnv
 		public DevOutputWindowPanes OutputWindowPanes { get; private set; }
 	}
 
-	public class DevOutputWindowPanes : HostCollection
+	public class DevOutputWindowPanes : HostCollection<DevOutputWindowPane>
 	{
-		private readonly List<DevOutputWindowPane> _panes;
-
 		public DevOutputWindowPanes()
-			: this(new List<DevOutputWindowPane>())
+			: base(typeof(OutputWindowPanes))
 		{
-		}
-
-		private DevOutputWindowPanes(List<DevOutputWindowPane> panes)
-			: base(panes, typeof(OutputWindowPanes))
-		{
-			_panes = panes;
 		}
 
 		public DevOutputWindowPane Item(object index)
 		{
-			return index is string ? _panes.First(pane => pane.Name == (string)index) : _panes[Convert.ToInt32(index) - 1];
+			return index is string ? Items.First(pane => pane.Name == (string)index) : Items[Convert.ToInt32(index) - 1];
 		}
 
 		public DevOutputWindowPane Add(string name)
 		{
 			DevOutputWindowPane pane = new DevOutputWindowPane(name);
-			_panes.Add(pane);
+			Items.Add(pane);
 			return pane;
 		}
 	}
@@ -541,13 +525,11 @@ namespace DevEnv
 			: base(typeof(Solution))
 		{
 			FileName = string.Empty;
-			ProjectList = new List<DevProject>();
-			Projects = new HostCollection(ProjectList, typeof(Projects));
+			Projects = new HostCollection<DevProject>(typeof(Projects));
 		}
 
 		public string FileName { get; set; }
-		public List<DevProject> ProjectList { get; private set; }
-		public HostCollection Projects { get; private set; }
+		public HostCollection<DevProject> Projects { get; private set; }
 	}
 
 	public class DevProject : HostObject
@@ -557,14 +539,12 @@ namespace DevEnv
 		{
 			Name = name;
 			Kind = kind;
-			ItemList = new List<DevProjectItem>();
-			ProjectItems = new HostCollection(ItemList, typeof(ProjectItems));
+			ProjectItems = new HostCollection<DevProjectItem>(typeof(ProjectItems));
 		}
 
 		public string Name { get; private set; }
 		public string Kind { get; private set; }
-		public List<DevProjectItem> ItemList { get; private set; }
-		public HostCollection ProjectItems { get; private set; }
+		public HostCollection<DevProjectItem> ProjectItems { get; private set; }
 	}
 
 	/// <summary>

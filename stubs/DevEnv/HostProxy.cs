@@ -3,6 +3,7 @@
 // generated commands call.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting;
@@ -143,19 +144,19 @@ namespace DevEnv
 	/// <summary>
 	/// A host collection: enumerates its items as the add-in sees them.
 	/// </summary>
-	public class HostCollection : HostObject, IEnumerable
+	public class HostCollection<T> : HostObject, IEnumerable
 	{
-		private readonly IList _items;
-
-		public HostCollection(IList items, params Type[] interfaces)
+		public HostCollection(params Type[] interfaces)
 			: base(interfaces)
 		{
-			_items = items;
+			Items = new List<T>();
 		}
+
+		public List<T> Items { get; private set; }
 
 		public IEnumerator GetEnumerator()
 		{
-			return _items.Cast<object>().Select(HostObject.Wrap).ToList().GetEnumerator();
+			return Items.Cast<object>().Select(HostObject.Wrap).ToList().GetEnumerator();
 		}
 	}
 }

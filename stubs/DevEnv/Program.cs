@@ -146,12 +146,12 @@ namespace DevEnv
 					break;
 				case "additem":
 					DevProjectItem added = new DevProjectItem(Path.GetFullPath(rest), null);
-					Project.ItemList.Add(added);
+					Project.ProjectItems.Items.Add(added);
 					Dte.Events.CSharpProjectItemsEvents.RaiseItemAdded(added);
 					break;
 				case "removeitem":
 					DevProjectItem removed = Item(rest);
-					Project.ItemList.Remove(removed);
+					Project.ProjectItems.Items.Remove(removed);
 					Dte.Events.CSharpProjectItemsEvents.RaiseItemRemoved(removed);
 					break;
 				case "renameitem":
@@ -193,12 +193,12 @@ namespace DevEnv
 
 		private DevProject Project
 		{
-			get { return Dte.Solution.ProjectList.First(); }
+			get { return Dte.Solution.Projects.Items.First(); }
 		}
 
 		private DevProjectItem Item(string path)
 		{
-			return Project.ItemList.First(item => item.FullPath == Path.GetFullPath(path));
+			return Project.ProjectItems.Items.First(item => item.FullPath == Path.GetFullPath(path));
 		}
 
 		/// <summary>Opens a solution of one C# project that holds the files of the folder.</summary>
@@ -208,11 +208,11 @@ namespace DevEnv
 			DevProject project = new DevProject(Path.GetFileName(folder), CSharpProjectKind);
 			foreach (string file in Directory.GetFiles(folder).OrderBy(f => f))
 			{
-				project.ItemList.Add(new DevProjectItem(file, null));
+				project.ProjectItems.Items.Add(new DevProjectItem(file, null));
 			}
 			Dte.Solution = new DevSolution();
 			Dte.Solution.FileName = Path.Combine(folder, project.Name + ".sln");
-			Dte.Solution.ProjectList.Add(project);
+			Dte.Solution.Projects.Items.Add(project);
 			Dte.Events.SolutionEvents.RaiseOpened();
 		}
 	}
