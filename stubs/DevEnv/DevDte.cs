@@ -17,12 +17,10 @@ namespace DevEnv
 	public class DevDte : HostObject
 	{
 		private readonly List<DevDocument> _documents = new List<DevDocument>();
-		private readonly Form _mainForm;
 
 		public DevDte(Form mainForm)
 			: base(typeof(DTE2), typeof(DTE))
 		{
-			_mainForm = mainForm;
 			Commands = new DevCommands();
 			CommandBars = new DevCommandBars();
 			Windows = new DevWindows();

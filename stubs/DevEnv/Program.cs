@@ -18,7 +18,6 @@ namespace DevEnv
 		public const string ProgId = "AutoCode2008";
 		public const string CSharpProjectKind = "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
 
-		private readonly Form _mainForm;
 		private readonly DevAddIn _addInInstance;
 		private IDTExtensibility2 _addIn;
 		private static Type _addInType;
@@ -46,16 +45,15 @@ namespace DevEnv
 
 		public Program()
 		{
-			_mainForm = new Form();
-			_mainForm.Text = "DevEnv";
-			_mainForm.Show();
-			Dte = new DevDte(_mainForm);
+			Form mainForm = new Form();
+			mainForm.Text = "DevEnv";
+			mainForm.Show();
+			Dte = new DevDte(mainForm);
 			_addInInstance = Dte.AddIns.Add(ProgId);
 			RegisterProductDir();
 		}
 
 		public DevDte Dte { get; private set; }
-		public object AddIn { get { return _addIn; } }
 
 		/// <summary>
 		/// The add-in compiles templates against the IDE's public assemblies, which it finds through

@@ -39,7 +39,13 @@ namespace ObraTor.AutoCode.UI
 		/// </summary>
 		public void Show(EnvDTE.DTE dte)
 		{
-			ShowInput(new WinHandle((int)dte.MainWindow.HWnd));
+			_commandText.Text = string.Empty;
+			if (!Visible)
+			{
+				Show(new WinHandle((int)dte.MainWindow.HWnd));
+			}
+			Activate();
+			_commandText.Focus();
 		}
 
 		/// <summary>
@@ -54,18 +60,7 @@ namespace ObraTor.AutoCode.UI
 				StartPosition = FormStartPosition.Manual;
 				Location = new Point(info.rcClient.Left, info.rcClient.Top);
 			}
-			ShowInput(new WinHandle((int)dte.MainWindow.HWnd));
-		}
-
-		private void ShowInput(IWin32Window owner)
-		{
-			_commandText.Text = string.Empty;
-			if (!Visible)
-			{
-				Show(owner);
-			}
-			Activate();
-			_commandText.Focus();
+			Show(dte);
 		}
 
 		/// <summary>
