@@ -166,11 +166,13 @@ namespace DevEnv
 					Console.WriteLine("---- selected: '{0}' ----", document.Selection.Text);
 					break;
 				case "wait":
-					DateTime until = DateTime.Now.AddSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
-					while (DateTime.Now < until)
+					ApplicationContext context = new ApplicationContext();
+					using (Timer timer = new Timer())
 					{
-						Application.DoEvents();
-						System.Threading.Thread.Sleep(20);
+						timer.Interval = (int)(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture) * 1000);
+						timer.Tick += delegate { context.ExitThread(); };
+						timer.Start();
+						Application.Run(context);
 					}
 					break;
 				default:
@@ -179,9 +181,20 @@ namespace DevEnv
 			Application.DoEvents();
 		}
 
-		/// <summary>Runs a named command of the add-in, as its key or menu item does.</summary>
+		/// <summary>
+		/// Runs a named command of the add-in, as its key or menu item does: only when the add-in's
+		/// QueryStatus reports it supported and enabled.
+		/// </summary>
 		public bool Exec(string commandName, string commandArgs)
 		{
+			vsCommandStatus status = vsCommandStatus.vsCommandStatusUnsupported;
+			object text = null;
+			((IDTCommandTarget)_addIn).QueryStatus(commandName, vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
+			if ((status & (vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled)) != (vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled))
+			{
+				Console.WriteLine("DevEnv: command '{0}' is not enabled.", commandName);
+				return false;
+			}
 			object args = commandArgs;
 			object varOut = null;
 			bool handled = false;
