@@ -190,7 +190,8 @@ namespace DevEnv
 			vsCommandStatus status = vsCommandStatus.vsCommandStatusUnsupported;
 			object text = null;
 			((IDTCommandTarget)_addIn).QueryStatus(commandName, vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
-			if ((status & (vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled)) != (vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled))
+			vsCommandStatus enabled = vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
+			if ((status & enabled) != enabled)
 			{
 				Console.WriteLine("DevEnv: command '{0}' is not enabled.", commandName);
 				return false;
