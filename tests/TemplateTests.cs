@@ -29,6 +29,17 @@ namespace ObraTor.AutoCode.Tests
 		}
 
 		[Fact]
+		public void EmptyCodeElementWithAttributesKeepsTheCodesAfterIt()
+		{
+			string file = Path.GetTempFileName() + ".autox";
+			File.WriteAllText(file, File.ReadAllText(Path.Combine("Commands", "Property.autox")).Replace("<Codes>", "<Codes><Code id=\"Blank\" codeElement=\"Selection\" />"));
+
+			CommandTemplate template = new CommandTemplate();
+			Assert.True(template.Load(file), template.ErrorTextEx);
+			Assert.Contains("output.Write(\"private \");", Assert.Single(template.GetCommands()).SourceCode);
+		}
+
+		[Fact]
 		public void TemplateWithoutShortcutReportsIt()
 		{
 			string file = Path.GetTempFileName() + ".autox";

@@ -153,7 +153,7 @@ namespace ObraTor.AutoCode.Catalog
 				{
 					bool isValidName = false;
 					
-					switch (Path.GetExtension(fileName))
+					switch (Path.GetExtension(fileName).ToLower())
 					{
 						case ".autox":
 						case ".autocs":
@@ -246,13 +246,15 @@ namespace ObraTor.AutoCode.Catalog
 				// Avoid redundant raising events.
 				bool cached = SuspendEventRaising();
 
-				// Update the dictionary.
+				// Update the dictionary; a file already in the catalog keeps its commands.
 				if (file != null && !_commandFiles.ContainsKey(shortname))
+				{
 					_commandFiles.Add(shortname, file);
 
-				// Update the list of commands.
-				if (cmds != null)
-					Add(cmds);
+					// Update the list of commands.
+					if (cmds != null)
+						Add(cmds);
+				}
 
 				// Restore Event raising status.
 				ResumeEventRaising(cached);

@@ -38,6 +38,7 @@ namespace ObraTor.AutoCode.Catalog
     public bool Load(string fileName)
     {
         _fileName = fileName;
+        _elemCommands = null;
         _commands = null;
 
         _errorText = null;

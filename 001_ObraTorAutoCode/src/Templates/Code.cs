@@ -107,6 +107,9 @@ namespace ObraTor.AutoCode.Templates
                 {
                     ReadProperty(reader.Name, reader.Value);
                 }
+
+                // Back on the element, so IsEmptyElement tells about it and not the last attribute.
+                reader.MoveToElement();
             }
 
             // An empty element has no content or end tag, so Skip is used to move past it and Data

@@ -505,6 +505,8 @@ namespace ObraTor.AutoCode.Templates
 						keyName = @"SOFTWARE\Microsoft\VisualStudio\9.0\Setup\VS";
 
 					Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName);
+					if (rk == null)
+						throw new DirectoryNotFoundException(string.Format("IDE setup key 'HKEY_LOCAL_MACHINE\\{0}' not found.", keyName));
 					// The result is cached for the process lifetime, so later Initialize calls do
 					// not change it.
 					_visualStudioPath = (string)rk.GetValue("ProductDir");

@@ -232,7 +232,8 @@ namespace ObraTor.AutoCode.Templates
     {
         get
         {
-            return CodeBuilder.GenerateCode(_elemCommand.CommandCode.Language);
+            // A failed build leaves no CodeBuilder, so there is no source to show.
+            return CodeBuilder != null ? CodeBuilder.GenerateCode(_elemCommand.CommandCode.Language) : "Source code not available.";
         }
     }
 
