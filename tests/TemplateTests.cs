@@ -1,5 +1,7 @@
 using System.IO;
+using System.Threading.Tasks;
 using ObraTor.AutoCode.Catalog;
+using ObraTor.AutoCode.CodeGeneration.Parser;
 using ObraTor.AutoCode.Commands;
 using ObraTor.AutoCode.Templates;
 using Xunit;
@@ -37,6 +39,14 @@ namespace ObraTor.AutoCode.Tests
 			CommandTemplate template = new CommandTemplate();
 			Assert.True(template.Load(file), template.ErrorTextEx);
 			Assert.Contains("output.Write(\"private \");", Assert.Single(template.GetCommands()).SourceCode);
+		}
+
+		[Fact]
+		public void DirectiveWithStrayEqualsSignReportsItAndEnds()
+		{
+			TemplateDirective directive = null;
+			Assert.True(Task.Run(() => directive = new TemplateDirective(TemplateElementType.Directive, "template language=\"C#\" = debug=\"true\"")).Wait(5000));
+			Assert.Equal("Wrong directive property", directive.ErrorMessage);
 		}
 
 		[Fact]

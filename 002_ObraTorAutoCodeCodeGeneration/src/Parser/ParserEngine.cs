@@ -318,6 +318,10 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 								chars += '_';
 							}
 						}
+						else	// last char in stream
+						{
+							chars += '_';
+						}
 
 						element = TemplateElement.Create(
 							TemplateElementType.Literal, chars, _lineNumber);
@@ -349,9 +353,9 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 				{
 					case '=': // eval tag
 						reader.Read();
-						// The eval runs to the end of the line. ReadLine returns null at end of
-						// stream, and Trim would then throw.
-						chars = reader.ReadLine();
+						// The eval runs to the end of the line; at end of stream ReadLine returns
+						// null, which gives an empty eval.
+						chars = reader.ReadLine() ?? string.Empty;
 						chars = chars.Trim();
 
 						element = TemplateElement.Create(
@@ -406,6 +410,8 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 			char[] chars = new char[]{'%','>'};
 			TemplateElement element;
 			string text = "";
+			// The element keeps the line it started on, as ReadChars advances _lineNumber.
+			int startingLine = _lineNumber;
 
 			int del = reader.Peek();
 			switch((char)del)
@@ -414,13 +420,13 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 					reader.Read();
 					text = ReadChars(reader, chars);
 					element = TemplateElement.Create(
-						TemplateElementType.Eval, text, _lineNumber);
+						TemplateElementType.Eval, text, startingLine);
 					break;
 				
 				default:
 					text = ReadChars(reader, chars);
 					element = TemplateElement.Create(
-						TemplateElementType.Code, text, _lineNumber);
+						TemplateElementType.Code, text, startingLine);
 					break;
 			}
 
@@ -451,8 +457,8 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 				}
 				else if ((char)del == '\r')
 				{
-					del = reader.Peek();
-					if (del == '\n')
+					// A lone CR stays as it is; CRLF adds the CR here and the LF below.
+					if (reader.Peek() == '\n')
 					{
 						text +=	'\r';
 						del = reader.Read();

@@ -46,19 +46,20 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 			if (_name != string.Empty)
 			{
 				// A name with nothing after it also lands in the else branch and is reported as
-				// "Missing directive name", so every directive needs at least one attribute.
+				// "Missing directive properties", so every directive needs at least one attribute.
 				if (text.Length > 0 && Char.IsWhiteSpace(text[0])) // space after word
 				{
 					if (ReadProperty(ref text))
 					{
 						text = text.Trim();
-						// A failed ReadProperty can leave text unchanged, in which case this loop
-						// never finishes.
+						// A failed ReadProperty can leave text unchanged, so the loop stops at the
+						// first wrong property.
 						while (text != string.Empty)
 						{
 							if (!ReadProperty(ref text))
 							{
 								_errorMessage = "Wrong directive property";
+								break;
 							}
 						}
 					}
@@ -69,7 +70,7 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 				}
 				else
 				{
-					_errorMessage = "Missing directive name";
+					_errorMessage = text.Length > 0 ? "Missing directive name" : "Missing directive properties";
 				}
 			}
 			else
@@ -86,10 +87,9 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 			{
 				string value = ReadQuotedValue(ref text);
 
-				if (value != null)	// all is well
+				// A repeated attribute is a wrong property, since StringDictionary.Add would throw.
+				if (value != null && !_attributes.ContainsKey(name))	// all is well
 				{
-					// StringDictionary.Add throws when a key is repeated, so a duplicate attribute
-					// raises an exception instead of setting ErrorMessage.
 					_attributes.Add(name.ToLower(), value);
 					return true;
 				}
