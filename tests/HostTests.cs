@@ -87,7 +87,7 @@ namespace ObraTor.AutoCode.Tests
 			Press(input, Keys.Enter);
 
 			Assert.False(input.Visible);
-			Assert.Equal("class Person\n{\n\tnothing takes this\n\t\tprivate int age;\n}\n", document.Text);
+			Assert.Equal("class Person\n{\n\tnothing takes this\n\t\tprivate int age; // int age\n}\n", document.Text);
 			Assert.Contains("Executed command 'Field'", Output);
 		}
 
@@ -97,7 +97,7 @@ namespace ObraTor.AutoCode.Tests
 			DevDocument document = Open("namespace Demo\n{\n\tclass Person\n\t{\n\t\tint age field\n\t\tpublic void Run()\n\t\t{\n\t\t}\n\t}\n}\n", 5);
 			_host.Run("exec");
 
-			Assert.Equal("namespace Demo\n{\n\tclass Person\n\t{\n\n\t\tpublic void Run()\n\t\t{\n\t\t}\n\t\tprivate int age;\n\t}\n}\n", document.Text);
+			Assert.Equal("namespace Demo\n{\n\tclass Person\n\t{\n\n\t\tpublic void Run()\n\t\t{\n\t\t}\n\t\tprivate int age; // \t\tint age\n\t}\n}\n", document.Text);
 		}
 
 		[Fact]

@@ -547,8 +547,8 @@ namespace ObraTor.AutoCode.Commands
 	            		// Delimiter is swapped for '\0' so a delimiter longer than one character
 	            		// can be split with Split(char). Repeated delimiters produce empty
 	            		// entries.
-	            		_argumentsText = _argumentsText.Trim().Replace(Delimiter, '\0'.ToString());		
-	            		_arguments = _argumentsText.Split('\0');
+	            		// ArgumentsText itself stays as typed.
+	            		_arguments = _argumentsText.Trim().Replace(Delimiter, '\0'.ToString()).Split('\0');
 	            	}
 	            	else
 	            	{
