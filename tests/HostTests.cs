@@ -19,7 +19,7 @@ namespace ObraTor.AutoCode.Tests
 
 		public HostTests()
 		{
-			_host = new Program();
+			_host = new Program("Other.Connect");
 			_host.Connect();
 		}
 
@@ -101,6 +101,23 @@ namespace ObraTor.AutoCode.Tests
 		}
 
 		[Fact]
+		public void TimedCommandRunsCleanAfterAFailedRun()
+		{
+			string folder = NewFolder();
+			File.WriteAllText(Path.Combine(folder, "Timed.autox"), File.ReadAllText(Path.Combine("Commands", "Field.autox")).Replace("<CommandLine shortcut=\"field\" />", "<CommandLine shortcut=\"timed\" /><Execution timeout=\"20000\" />"));
+			_host.Run("solution " + folder);
+			Open("int age timed\n", 1);
+			_host.Run("exec");
+			Assert.Contains("Error executing command 'Field'", Output);
+
+			DevDocument document = Open("class Person\n{\n\tint age timed\n}\n", 3);
+			_host.Run("exec");
+
+			Assert.Equal("class Person\n{\n\n\t\tprivate int age; // \tint age\n}\n", document.Text);
+			Assert.Contains("Executed command 'Field'", Output);
+		}
+
+		[Fact]
 		public void CatalogShowsToolWindowWithCommands()
 		{
 			_host.Run("catalog");
@@ -108,6 +125,7 @@ namespace ObraTor.AutoCode.Tests
 			DevWindow window = _host.Dte.Windows.ToolWindow;
 			Assert.True(window.Visible);
 			Assert.True(window.Width >= 270 && window.Height >= 375);
+			Assert.Equal("AutoCode2008", window.AddIn.ProgID);
 			string[] commands = CatalogWindowCommands().Select(c => c.Name).ToArray();
 			Assert.Contains("Property", commands);
 			Assert.Contains("Field", commands);

@@ -225,7 +225,7 @@ namespace ObraTor.AutoCode
 					string guidClass = "{ACD58B42-6FA1-4E53-AB91-681820A2B26D}";
 					object contobj = null;
 
-					_catalogWindow = windows.CreateToolWindow2(_dte.AddIns.Item(1), guidPicture, progID, caption, guidClass, ref contobj);
+					_catalogWindow = windows.CreateToolWindow2(_instance, guidPicture, progID, caption, guidClass, ref contobj);
 
 					if (_catalogWindow != null)
 					{
@@ -665,7 +665,7 @@ namespace ObraTor.AutoCode
 			var executionData = data as AddInClass.ExecutionThreadData;
 			try
 			{
-				executionData.Response.Clear();				
+				executionData.Command.Response.Clear();				
 				executionData.Command.Execute(executionData.CommandArgs);
 				executionData.Response = executionData.Command.Response;
 			}
@@ -1308,8 +1308,9 @@ namespace ObraTor.AutoCode
 								}
 							}
 						}
-						catch
+						catch (Exception exception)
 						{
+							WriteOutput("   Error loading assembly: {0}\r\n", exception.Message);
 						}
 					}
 				}

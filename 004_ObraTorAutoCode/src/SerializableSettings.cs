@@ -90,8 +90,8 @@ namespace ObraTor.AutoCode
       }
 
       /// <summary>
-      /// FileMode.Create truncates first, so a failed serialization leaves a partial file and also
-      /// resets in-memory settings to defaults.
+      /// FileMode.Create truncates first, so a failed serialization leaves a partial file; the error
+      /// is passed on to the caller and the in-memory settings stay.
       /// </summary>
       public static void Save()
       {
@@ -106,7 +106,7 @@ namespace ObraTor.AutoCode
             catch (Exception ex)
             {
                Console.WriteLine(ex);
-               _settings = new BaseSettings();
+               throw;
             }
          }
       }

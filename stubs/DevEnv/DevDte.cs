@@ -198,7 +198,7 @@ namespace DevEnv
 			control.Dock = DockStyle.Fill;
 			form.Controls.Add(control);
 			controlObject = control;
-			ToolWindow = new DevWindow(caption, form) { Object = control };
+			ToolWindow = new DevWindow(caption, form) { Object = control, AddIn = addIn };
 			return ToolWindow;
 		}
 	}
@@ -216,6 +216,8 @@ namespace DevEnv
 
 		public string Caption { get; private set; }
 		public object Object { get; set; }
+		/// <summary>The add-in a tool window was created for.</summary>
+		public DevAddIn AddIn { get; set; }
 		public IntPtr HWnd { get { return _form != null ? _form.Handle : IntPtr.Zero; } }
 		public object TabPicture { get; private set; }
 

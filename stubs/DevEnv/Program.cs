@@ -43,12 +43,15 @@ namespace DevEnv
 			host.Disconnect();
 		}
 
-		public Program()
+		/// <summary>Starts the host; the add-ins named are registered before this one.</summary>
+		public Program(params string[] otherAddIns)
 		{
 			Form mainForm = new Form();
 			mainForm.Text = "DevEnv";
 			mainForm.Show();
 			Dte = new DevDte(mainForm);
+			foreach (string other in otherAddIns)
+				Dte.AddIns.Add(other);
 			_addInInstance = Dte.AddIns.Add(ProgId);
 			RegisterProductDir();
 		}

@@ -76,6 +76,7 @@ namespace ObraTor.AutoCode.Setup
       {
          // forAllUsers is read but not used for removal.
          bool forAllUsers = Context.Parameters["allusers"] == "1";
+         RemoveCommands();
          RemoveExtraFiles();
          base.Uninstall(savedState);
       }
@@ -128,6 +129,7 @@ namespace ObraTor.AutoCode.Setup
       {
          RegistryKey rkey = Registry.LocalMachine.OpenSubKey(REG_VSPATH);
          string dte2Folder = (string)rkey.GetValue("ProductDir");
+         rkey.Close();
          string folder = Context.Parameters["targetdir"];
          File.Copy(Path.Combine(folder, COMMON_DLL), Path.Combine(dte2Folder, @"Common7\IDE\PublicAssemblies\ObraTor.AutoCode.Commands.dll"), true);
 		 File.Copy(Path.Combine(folder, "AutoCode3.0.xsd"), Path.Combine(dte2Folder, @"Xml\Schemas\AutoCode3.0.xsd"), true);
@@ -171,6 +173,7 @@ namespace ObraTor.AutoCode.Setup
       {
          RegistryKey rkey = Registry.LocalMachine.OpenSubKey(REG_VSPATH);
          string dte2Folder = (string)rkey.GetValue("ProductDir");
+         rkey.Close();
          string folder = Context.Parameters["targetdir"];
          string asmpath = Path.Combine(folder, RESRCE_DLL);
 
@@ -234,6 +237,7 @@ namespace ObraTor.AutoCode.Setup
          {
             RegistryKey rkey = Registry.LocalMachine.OpenSubKey(REG_VSPATH);
             string dte2Folder = (string)rkey.GetValue("ProductDir");
+            rkey.Close();
             string folder = Context.Parameters["targetdir"];
             File.Delete(Path.Combine(dte2Folder, @"Common7\IDE\PublicAssemblies\ObraTor.AutoCode.Commands.dll"));
             File.Delete(Path.Combine(dte2Folder, @"Xml\Schemas\AutoCode3.0.xsd"));
@@ -251,11 +255,13 @@ namespace ObraTor.AutoCode.Setup
       {
          RegistryKey rkey = Registry.ClassesRoot.OpenSubKey(key, true);
          rkey.SetValue(name, value);
+         rkey.Close();
       }
       private void SetLocalMachine(string key, string name, string value)
       {
         RegistryKey rkey = Registry.LocalMachine.OpenSubKey(key, true);
         rkey.SetValue(name, value);
+        rkey.Close();
       }
       #endregion
    }
