@@ -181,7 +181,7 @@ namespace ObraTor.AutoCode.Catalog
 			if (File.Exists(_fileName))
 			{
 				// Get the language from the file extension.
-				string ext = Path.GetExtension(_fileName);
+				string ext = Path.GetExtension(_fileName).ToLower();
 				switch (ext)
 				{
 					case ".autocs":
