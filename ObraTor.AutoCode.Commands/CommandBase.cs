@@ -94,7 +94,6 @@ namespace ObraTor.AutoCode.Commands
 		/// </summary>
 		protected EditPoint InsertBlockNoFormat(TextPoint tp, string text)
 		{
-			EditPoint ep2 = tp.CreateEditPoint();
 			EditPoint ep = tp.CreateEditPoint();
 			ep.Insert(text);
 			return ep;
@@ -562,21 +561,17 @@ namespace ObraTor.AutoCode.Commands
         
         protected CodeElement GetCodeElement()
 		{
-			CodeElement ret = GetCodeElement(Selection.ActivePoint);
-			return ret;
+			return GetCodeElement(Selection.ActivePoint);
 		}
 		
 		protected CodeElement GetCodeElement(TextPoint point)
 		{
-			CodeElement ret = null;
-			ret = GetCodeElement(point, CodeElementTypes.AnyElement);
-			return ret;
+			return GetCodeElement(point, CodeElementTypes.AnyElement);
 		}
 		
 		protected CodeElement GetCodeElement(vsCMElement scope)
 		{
-			CodeElement ret = GetCodeElement(Selection.ActivePoint, scope);
-			return ret;
+			return GetCodeElement(Selection.ActivePoint, scope);
 		}
 		
 		/// <summary>
@@ -592,7 +587,7 @@ namespace ObraTor.AutoCode.Commands
 				throw new CommandException(string.Format("Cannot get CodeElement '{0}'. Document doesn't support FileCodeModel.", scope.ToString()));
 			}
 			
-			var ret = (CodeElement)null;
+			CodeElement ret = null;
 			try
 			{
 				ret = fcm.CodeElementFromPoint(point, scope);
@@ -631,8 +626,7 @@ namespace ObraTor.AutoCode.Commands
 		
 		protected CodeElement GetCodeElement(CodeElementTypes elementType)
 		{
-			CodeElement ret = GetCodeElement(Selection.ActivePoint, elementType);
-			return ret;
+			return GetCodeElement(Selection.ActivePoint, elementType);
 		}
 		
 		/// <summary>
@@ -657,7 +651,7 @@ namespace ObraTor.AutoCode.Commands
 				throw new CommandException(string.Format("Cannot get CodeElement '{0}'. Document doesn't support FileCodeModel.", elementType.ToString()));
 			}
 			
-			var ret = (CodeElement)null;
+			CodeElement ret = null;
 			switch (elementType)
 			{
 				case CodeElementTypes.Namespace:
@@ -698,7 +692,7 @@ namespace ObraTor.AutoCode.Commands
 		/// </summary>
 		private CodeElement GetAnyElementFromPoint(TextPoint point)
 		{
-			var ret = (CodeElement)null;
+			CodeElement ret = null;
 			
 			foreach(var elementType in CodeModelElements)
 			{
@@ -724,7 +718,7 @@ namespace ObraTor.AutoCode.Commands
 		
 		protected CodeElement GetCodeElementFromPoint(TextPoint point, vsCMElement scope)
 		{
-			var ret = (CodeElement)null;
+			CodeElement ret = null;
 
 			FileCodeModel fcm = this.ActiveDocument.ProjectItem.FileCodeModel;
 
@@ -754,7 +748,7 @@ namespace ObraTor.AutoCode.Commands
 		/// </summary>
 		protected TextPoint GetCodePoint(CodeElement codeElement, CodePositions position)
 		{
-			var ret = (TextPoint)null;
+			TextPoint ret = null;
 			
 			switch (position)
 			{
@@ -814,7 +808,7 @@ namespace ObraTor.AutoCode.Commands
 		
 		private TextPoint GetCodeStartPoint(CodeElement codeElement, vsCMPart part)
 		{
-			var ret = (TextPoint)null;
+			TextPoint ret = null;
 			
 			try
 			{
@@ -829,7 +823,7 @@ namespace ObraTor.AutoCode.Commands
 		
 		private TextPoint GetCodeEndPoint(CodeElement codeElement, vsCMPart part)
 		{
-			var ret = (TextPoint)null;
+			TextPoint ret = null;
 			
 			try
 			{
@@ -849,14 +843,14 @@ namespace ObraTor.AutoCode.Commands
 		/// </summary>
 		private TextPoint GetFieldsEndPoint(CodeElement codeElement)
 		{
-			var ret = (TextPoint)null;
+			TextPoint ret = null;
 			
 			try
 			{
 				ret = this.GetCodeStartPoint(codeElement, vsCMPart.vsCMPartBody);
 				if (ret != null)
 				{
-					var lastFieldElement = (CodeElement)null;
+					CodeElement lastFieldElement = null;
 					foreach (CodeElement child in codeElement.Children)
 					{
 						if (child.Kind == vsCMElement.vsCMElementAttribute)

@@ -223,13 +223,13 @@ namespace ObraTor.AutoCode
 					string progID = "ObraTor.AutoCode.UI.CatalogControl";
 					string caption = "AutoCode Catalog";
 					string guidClass = "{ACD58B42-6FA1-4E53-AB91-681820A2B26D}";
-					object contobj = null;
+					object controlObject = null;
 
-					_catalogWindow = windows.CreateToolWindow2(_instance, guidPicture, progID, caption, guidClass, ref contobj);
+					_catalogWindow = windows.CreateToolWindow2(_instance, guidPicture, progID, caption, guidClass, ref controlObject);
 
 					if (_catalogWindow != null)
 					{
-						_catalogControl = (CatalogControl)contobj;
+						_catalogControl = (CatalogControl)controlObject;
 						_catalogControl.CommandCatalogDoubleClick += new CatalogControl.CommandCatalogDoubleClickHandler(CatalogControlDoubleClick);
 						_catalogControl.CatalogRefresh += new CatalogControl.CatalogRefreshHandler(CatalogControlRefresh);
 						Bitmap tabBmp = new Bitmap(typeof(AddInClass).Assembly.GetManifestResourceStream(@"ObraTor.AutoCode.UI.Editor.bmp"));
@@ -406,11 +406,11 @@ namespace ObraTor.AutoCode
 				CommandContext context = null;
 				if (commandArgs != null)
 				{
-					context = new CommandContext(_dte, _catalog as ICommandCatalog, _commonData, commandArgs);
+					context = new CommandContext(_dte, _catalog, _commonData, commandArgs);
 				}
 				else
 				{
-					context = new CommandContext(_dte, _catalog as ICommandCatalog, _commonData);
+					context = new CommandContext(_dte, _catalog, _commonData);
 				}
 
 				if (context.CurrentDocument != null)
@@ -524,7 +524,7 @@ namespace ObraTor.AutoCode
 		{
 			try
 			{
-				CommandContext context = new CommandContext(_dte, _catalog as ICommandCatalog, _commonData, commandText);
+				CommandContext context = new CommandContext(_dte, _catalog, _commonData, commandText);
 				ExecuteCommands(context, null);
 			}
 			catch (Exception exception)
@@ -697,7 +697,7 @@ namespace ObraTor.AutoCode
                     WriteOutput(" Opened '{0}'\r\n", prj.Name);					
                     // Solution folders have no files of their own, so each of their items is
                     // scanned either as a nested project or as a single item.
-                    if (prj.Kind.ToUpper() == "{66A26720-8FB5-11D2-AA7E-00C04F688DDE}")
+                    if (prj.Kind.ToUpper() == Constants.vsProjectKindSolutionItems)
                     {
                         foreach (ProjectItem item in prj.ProjectItems)
                         {
@@ -739,7 +739,7 @@ namespace ObraTor.AutoCode
 		{
 			try
 			{
-				if (prj.Kind != "{66A2671D-8FB5-11D2-AA7E-00C04F688DDE}")
+				if (prj.Kind != Constants.vsProjectKindMisc)
 				{
 					WriteOutput("Added '{0}'\r\n", prj.Name);					
 					AddProjectItems(prj.ProjectItems);
@@ -756,7 +756,7 @@ namespace ObraTor.AutoCode
 		{
 			try
 			{
-				if (prj.Kind != "{66A2671D-8FB5-11D2-AA7E-00C04F688DDE}")
+				if (prj.Kind != Constants.vsProjectKindMisc)
 				{
 					WriteOutput("Removed '{0}'\r\n", prj.Name);					
 					RemoveProjectItems(prj.ProjectItems);
@@ -945,10 +945,10 @@ namespace ObraTor.AutoCode
 				case Constants.vsProjectItemKindPhysicalFolder:
 					AddProjectItems(prjItem.ProjectItems);
 					break;
-				case "{66A26721-8FB5-11D2-AA7E-00C04F688DDE}":
+				case Constants.vsProjectItemsKindSolutionItems:
 					AddProjectItems(prjItem.ProjectItems);
 					break;
-				case "{66A26722-8FB5-11D2-AA7E-00C04F688DDE}":
+				case Constants.vsProjectItemKindSolutionItems:
 					AddProjectFile(prjItem);
 					break;
 			}
@@ -964,10 +964,10 @@ namespace ObraTor.AutoCode
 				case Constants.vsProjectItemKindPhysicalFolder:
 					RemoveProjectItems(prjItem.ProjectItems);
 					break;
-				case "{66A26721-8FB5-11D2-AA7E-00C04F688DDE}":
+				case Constants.vsProjectItemsKindSolutionItems:
 					RemoveProjectItems(prjItem.ProjectItems);
 					break;
-				case "{66A26722-8FB5-11D2-AA7E-00C04F688DDE}":
+				case Constants.vsProjectItemKindSolutionItems:
 					RemoveProjectFile(prjItem);
 					break;
 			}

@@ -53,19 +53,19 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 			_lineNumber = 1;
 			ArrayList arrElements = new ArrayList();
 			
-			int del = reader.Read();
+			int ch = reader.Read();
 			// Read returns -1 at end of input; a NUL character (0) also stops parsing.
-			while (del > 0)
+			while (ch > 0)
 			{
 				TemplateElement element;
 				
-				switch((char)del)
+				switch((char)ch)
 				{
 					case '/': // maybe comment
-						del = reader.Peek();
-						if (del > 0)
+						ch = reader.Peek();
+						if (ch > 0)
 						{
-							switch((char)del)
+							switch((char)ch)
 							{
 								case '*': // muli line comment
 									reader.Read();
@@ -76,8 +76,8 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 									break;
 								case '/':
 									reader.Read();
-									del = reader.Peek();
-									if (del == '*') // line comment follwed by mult-line!?
+									ch = reader.Peek();
+									if (ch == '*') // line comment follwed by mult-line!?
 									{
 										reader.Read();
 										element = TemplateElement.Create(
@@ -107,10 +107,10 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 						}
 						break;
 					case '\'': // single comment?
-						del = reader.Peek();
-						if (del > 0)
+						ch = reader.Peek();
+						if (ch > 0)
 						{
-							if (del == '\'')
+							if (ch == '\'')
 							{
 								reader.Read();
 								// Two single quotes, a VB-style comment, are handled like "//":
@@ -131,10 +131,10 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 						}
 						break;
 					case '<':
-						del = reader.Peek();
-						if (del > 0)
+						ch = reader.Peek();
+						if (ch > 0)
 						{
-							if (del == '%')
+							if (ch == '%')
 							{
 								reader.Read();
 								element = ParseMinusPercent(reader);
@@ -160,11 +160,11 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 						break;
 
 					case '\r':
-						del = reader.Peek();
-						if (del == '\n')
+						ch = reader.Peek();
+						if (ch == '\n')
 						{
 							// CRLF counts as one line end.
-							del = reader.Read();	// read the \n
+							ch = reader.Read();	// read the \n
 						}
 
 						element = TemplateElement.Create(
@@ -176,20 +176,20 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 					// An underscore right before a line end is a line continuation: both are
 					// dropped, and the line count still goes up.
 					case '_':
-						del = reader.Peek();
-						if (del == '\n')
+						ch = reader.Peek();
+						if (ch == '\n')
 						{
-							del = reader.Read();	// skip past underscore
+							ch = reader.Read();	// skip past underscore
 							_lineNumber++;
 						}
-						else if (del == '\r')
+						else if (ch == '\r')
 						{
 							reader.Read();	// read the \r
 
-							del = reader.Peek()	;
-							if (del == '\n')
+							ch = reader.Peek()	;
+							if (ch == '\n')
 							{
-								del = reader.Read();	// read the \n
+								ch = reader.Read();	// read the \n
 							}
 							_lineNumber++;
 						}
@@ -200,11 +200,11 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 						}
 						break;
 					default:
-						element = ParseLiteral(reader, ((char)del).ToString());
+						element = ParseLiteral(reader, ((char)ch).ToString());
 						arrElements.Add(element);
 						break;
 				}
-				del = reader.Read();
+				ch = reader.Read();
 			}
 
 			return arrElements;
@@ -249,10 +249,10 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 		{
 			TemplateElement element;
 
-			int del = reader.Peek();
-			while (del > 0)
+			int ch = reader.Peek();
+			while (ch > 0)
 			{
-				switch ((char)del)
+				switch ((char)ch)
 				{
 					case '/':
 						// chars is never "*" here, since Parse never passes it.
@@ -269,7 +269,7 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 						return TemplateElement.Create(
 							TemplateElementType.Literal, chars, _lineNumber);
 					case '\n':
-						del = reader.Read();
+						ch = reader.Read();
 						element = TemplateElement.Create(
 							TemplateElementType.LiteralNL, chars, _lineNumber);
 						_lineNumber++;
@@ -277,8 +277,8 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 					case '\r':
 						reader.Read();
 
-						del = reader.Peek();
-						if (del == '\n')
+						ch = reader.Peek();
+						if (ch == '\n')
 						{
 							reader.Read();
 						}
@@ -294,20 +294,20 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 						bool newLine = false;
 						reader.Read(); // past _
 
-						del = reader.Peek(); 
-						if (del > 0)
+						ch = reader.Peek(); 
+						if (ch > 0)
 						{
-							if (del == '\n')
+							if (ch == '\n')
 							{
 								reader.Read();
 								newLine = true;
 							}
-							else if (del == '\r')
+							else if (ch == '\r')
 							{
 								reader.Read();
-								del = reader.Peek();
+								ch = reader.Peek();
 							
-								if (del == '\n')
+								if (ch == '\n')
 								{
 									reader.Read();
 								}
@@ -332,11 +332,11 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 						return element;
 
 					default:
-						del = reader.Read();
-						chars += (char)del;
+						ch = reader.Read();
+						chars += (char)ch;
 						break;
 				}
-				del = reader.Peek();
+				ch = reader.Peek();
 			}
 
 			return TemplateElement.Create(
@@ -346,10 +346,10 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 		{
 			TemplateElement element;
 
-			int del = reader.Peek();
-			if (del > 0)
+			int ch = reader.Peek();
+			if (ch > 0)
 			{
-				switch ((char)del)
+				switch ((char)ch)
 				{
 					case '=': // eval tag
 						reader.Read();
@@ -384,10 +384,10 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 			string text = "";
 			TemplateElement element;
 
-			int del = reader.Peek();
+			int ch = reader.Peek();
 			// At end of input Peek gives -1, which does not match '=', so the default literal
 			// branch is taken.
-			switch((char)del)
+			switch((char)ch)
 			{
 				case '=':
 					reader.Read();
@@ -413,8 +413,8 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 			// The element keeps the line it started on, as ReadChars advances _lineNumber.
 			int startingLine = _lineNumber;
 
-			int del = reader.Peek();
-			switch((char)del)
+			int ch = reader.Peek();
+			switch((char)ch)
 			{
 				case '=': // eval tag
 					reader.Read();
@@ -441,51 +441,51 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 		{
 			string text = "";
 			
-			int del = reader.Read();
-			while (del > 0)
+			int ch = reader.Read();
+			while (ch > 0)
 			{
 				// At end of stream Peek is -1, which cast to char cannot equal the terminator, so
 				// the loop just ends on the next Read.
-				if ((char)del == endChars[0] && (char)reader.Peek() == endChars[1])
+				if ((char)ch == endChars[0] && (char)reader.Peek() == endChars[1])
 				{
 					reader.Read();
 					break;
 				}
-				if ((char)del == '\n')
+				if ((char)ch == '\n')
 				{
 					_lineNumber++;
 				}
-				else if ((char)del == '\r')
+				else if ((char)ch == '\r')
 				{
 					// A lone CR stays as it is; CRLF adds the CR here and the LF below.
 					if (reader.Peek() == '\n')
 					{
 						text +=	'\r';
-						del = reader.Read();
+						ch = reader.Read();
 					}
 					_lineNumber++;
 				} 
-				text += (char)del;
+				text += (char)ch;
 				
-				del = reader.Read();
+				ch = reader.Read();
 			}
 
 			return text;
 		}
 		private void ReadNL(TextReader reader)
 		{
-			int del = reader.Peek();
-			if (del == '\n')
+			int ch = reader.Peek();
+			if (ch == '\n')
 			{
 				reader.Read();
 				_lineNumber++;
 			}
-			else if (del == '\r')
+			else if (ch == '\r')
 			{
 				reader.Read();
 
-				del = reader.Peek();
-				if (del == '\n')
+				ch = reader.Peek();
+				if (ch == '\n')
 				{
 					reader.Read();
 				}

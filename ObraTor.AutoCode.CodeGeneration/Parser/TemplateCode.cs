@@ -10,9 +10,9 @@ namespace ObraTor.AutoCode.CodeGeneration.Parser
 		{
 			// CRLF is folded to LF first so the split leaves no trailing '\r'. A lone '\r' is not
 			// treated as a line break.
-			string janText = text.Replace("\r\n", "\n");
+			string normalizedText = text.Replace("\r\n", "\n");
 			_lines =
-				janText.Split(new char[]{'\n'});
+				normalizedText.Split(new char[]{'\n'});
 		}
 
 		public string[] Lines

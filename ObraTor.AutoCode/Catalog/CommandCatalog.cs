@@ -206,9 +206,9 @@ namespace ObraTor.AutoCode.Catalog
 			if (fileName != null && File.Exists(fileName))
 			{
 				// cache it in lower cases with the full path.
-				string shortname = fileName.ToLower();
+				string lowerCaseName = fileName.ToLower();
 
-				string ext = Path.GetExtension(shortname);
+				string ext = Path.GetExtension(lowerCaseName);
 				// Templates, source files and assemblies each build their kind of file; any other
 				// extension throws.
 				switch (ext)
@@ -247,9 +247,9 @@ namespace ObraTor.AutoCode.Catalog
 				bool cached = SuspendEventRaising();
 
 				// Update the dictionary; a file already in the catalog keeps its commands.
-				if (file != null && !_commandFiles.ContainsKey(shortname))
+				if (file != null && !_commandFiles.ContainsKey(lowerCaseName))
 				{
-					_commandFiles.Add(shortname, file);
+					_commandFiles.Add(lowerCaseName, file);
 
 					// Update the list of commands.
 					if (cmds != null)

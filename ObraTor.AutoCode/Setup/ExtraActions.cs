@@ -200,11 +200,11 @@ namespace ObraTor.AutoCode.Setup
          try
          {
             Type t = Type.GetTypeFromProgID(VS_PROG_ID);
-            EnvDTE.DTE dte2 = Activator.CreateInstance(t) as EnvDTE.DTE;
+            EnvDTE.DTE dte = Activator.CreateInstance(t) as EnvDTE.DTE;
 
             try
             {
-               EnvDTE.Command cmd = dte2.Commands.Item(FULL_CMD1, 0);
+               EnvDTE.Command cmd = dte.Commands.Item(FULL_CMD1, 0);
                cmd.Delete();
             }
             catch
@@ -213,14 +213,14 @@ namespace ObraTor.AutoCode.Setup
 
             try
             {
-               EnvDTE.Command cmd = dte2.Commands.Item(FULL_CMD2, 0);
+               EnvDTE.Command cmd = dte.Commands.Item(FULL_CMD2, 0);
                cmd.Delete();
             }
             catch
             {
             }
 
-            dte2.Quit();
+            dte.Quit();
          }
          catch
          {

@@ -183,7 +183,7 @@ namespace ObraTor.AutoCode.Templates
                     {
                         // Only the first command in the compiled assembly is used; any others are
                         // ignored.
-                        _command = cmdAssembly.GetCommands()[0];
+                        _command = commands[0];
                         // Initialize must run before the first compile for the stored DTE, add-in
                         // and output pane to be passed on here; otherwise they are null.
                         _command.Initialize(_dte, _instance, _outputWindow);
@@ -273,8 +273,8 @@ namespace ObraTor.AutoCode.Templates
         // SetContext must have been called beforehand, since every check here reads _context.
         if (!MatchShortcut()) return false;
 
-        bool activeDocument = _elemCommand.CommandBehavior.ActiveDocument.Required;
-        if (activeDocument && _context.CurrentDocument == null) return false;
+        bool requiresDocument = _elemCommand.CommandBehavior.ActiveDocument.Required;
+        if (requiresDocument && _context.CurrentDocument == null) return false;
 
         bool requiresSelection = _elemCommand.CommandBehavior.ActiveDocument.RequiresSelection;
         if (requiresSelection)
